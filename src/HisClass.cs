@@ -9,7 +9,7 @@ using ZnCommon.ZnClass;
 using ZnDatabaseConnection;
 using ZnDatabaseConnection.ZnProgressBar;
 using ZnybInterface.MainFrm;
-using static Ipublic.Iclass.InterfacClass;
+using static ZenbeRio.MyClass.InterfacClass;
 
 namespace ZenbeRio.MyClass
 {

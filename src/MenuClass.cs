@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Data;
 using WeifenLuo.WinFormsUI.Docking;
 using ZnCommon.ZnClass;
-using ZenbeRio.Foreign;
 using ZnybInterface.MainClass;
 
 namespace ZenbeRio.MyClass

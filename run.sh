@@ -1,0 +1,52 @@
+#!/usr/bin/env bash
+# ZenbeRio: bash run.sh test   installs what is missing, builds, loads PostgreSQL and runs the tests
+#           bash run.sh start  builds and starts the host stand-in with the plug-in (under Xvfb where there is no display)
+set -euo pipefail
+cd "$(dirname "$0")"
+PGPORT=54329
+PGDATA=${ZENBERIO_PGDATA:-/tmp/zenberio-pg}
+PSQL="psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p $PGPORT -U postgres"
+
+install() {
+    local need=()
+    command -v mono >/dev/null || need+=(mono-devel)
+    command -v xvfb-run >/dev/null || need+=(xvfb xauth)
+    ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need+=(postgresql)
+    command -v gcc >/dev/null || need+=(gcc)
+    if [ ${#need[@]} -gt 0 ]; then
+        apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
+    fi
+}
+
+database() {
+    local bin; bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
+    if [ ! -f "$PGDATA/PG_VERSION" ]; then
+        mkdir -p "$PGDATA" && chown postgres "$PGDATA"
+        runuser -u postgres -- "$bin/initdb" -D "$PGDATA" -A trust -U postgres >/dev/null
+    fi
+    if ! runuser -u postgres -- "$bin/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
+        runuser -u postgres -- "$bin/pg_ctl" -D "$PGDATA" -l "$PGDATA/server.log" -w \
+            -o "-p $PGPORT -k /tmp -c listen_addresses=127.0.0.1" start >/dev/null
+    fi
+    if [ "$1" = fresh ] || ! $PSQL -lqt | cut -d'|' -f1 | grep -qw zenberio; then
+        $PSQL -c "DROP DATABASE IF EXISTS zenberio" -c "CREATE DATABASE zenberio"
+        $PSQL -d zenberio -f src/schema.sql -f stubs/his.sql
+    fi
+}
+
+install
+case "${1:-}" in
+    test)
+        database fresh
+        dotnet build tests/ZenbeRio.Tests.csproj -v q -nologo
+        xvfb-run -a dotnet test tests/ZenbeRio.Tests.csproj --no-build -nologo
+        ;;
+    start)
+        database keep
+        dotnet build stubs/Host/ZnHost.csproj -v q -nologo
+        exe=stubs/Host/bin/Debug/net48/ZnHost.exe
+        export HISCENTER_CARD=${HISCENTER_CARD-S13010001}
+        if [ -n "${DISPLAY:-}" ]; then mono "$exe"; else xvfb-run -a mono "$exe"; fi
+        ;;
+    *) echo "usage: bash run.sh test|start" >&2; exit 2 ;;
+esac
