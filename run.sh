@@ -13,6 +13,7 @@ install() {
     command -v xvfb-run >/dev/null || need+=(xvfb xauth)
     ls /usr/lib/postgresql/*/bin/initdb >/dev/null 2>&1 || need+=(postgresql)
     command -v gcc >/dev/null || need+=(gcc)
+    fc-list :lang=zh 2>/dev/null | grep -q . || need+=(fonts-wqy-microhei)
     if [ ${#need[@]} -gt 0 ]; then
         apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${need[@]}" >/dev/null
     fi
@@ -28,21 +29,22 @@ database() {
         runuser -u postgres -- "$bin/pg_ctl" -D "$PGDATA" -l "$PGDATA/server.log" -w \
             -o "-p $PGPORT -k /tmp -c listen_addresses=127.0.0.1" start >/dev/null
     fi
-    if [ "$1" = fresh ] || ! $PSQL -lqt | cut -d'|' -f1 | grep -qw zenberio; then
-        $PSQL -c "DROP DATABASE IF EXISTS zenberio" -c "CREATE DATABASE zenberio"
-        $PSQL -d zenberio -f src/schema.sql -f stubs/his.sql
+    export ZENBERIO_DB="Host=127.0.0.1;Port=$PGPORT;Username=postgres;Database=$1"
+    if [ "$1" = zenberio_test ] || ! $PSQL -lqt | cut -d'|' -f1 | grep -qw "$1"; then
+        $PSQL -c "DROP DATABASE IF EXISTS $1" -c "CREATE DATABASE $1"
+        $PSQL -d "$1" -f src/schema.sql -f stubs/his.sql
     fi
 }
 
 install
 case "${1:-}" in
     test)
-        database fresh
+        database zenberio_test
         dotnet build tests/ZenbeRio.Tests.csproj -v q -nologo
         xvfb-run -a dotnet test tests/ZenbeRio.Tests.csproj --no-build -nologo
         ;;
     start)
-        database keep
+        database zenberio
         dotnet build stubs/Host/ZnHost.csproj -v q -nologo
         exe=stubs/Host/bin/Debug/net48/ZnHost.exe
         export HISCENTER_CARD=${HISCENTER_CARD-S13010001}

@@ -35,12 +35,7 @@ namespace ZnCommon.ZnClass
             {
                 return dt;
             }
-            string s = GetValueString(value).Trim();
-            if (DateTime.TryParseExact(s, new[] { "yyyyMMddHHmmss", "yyyyMMdd" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt))
-            {
-                return dt;
-            }
-            DateTime.TryParse(s, CultureInfo.InvariantCulture, DateTimeStyles.None, out dt);
+            DateTime.TryParse(GetValueString(value), CultureInfo.InvariantCulture, DateTimeStyles.None, out dt);
             return dt;
         }
 

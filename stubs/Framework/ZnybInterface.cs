@@ -127,11 +127,9 @@ namespace ZnybInterface.MainFrm
             Reload();
         }
 
-        private DataTable Reload()
+        private void Reload()
         {
-            DataTable dt = _runsqlcommon.GetDataTableSql(string.Format("SELECT * FROM {0} WHERE {1}", _table, _where), _table);
-            _grid.DataSource = dt;
-            return dt;
+            _grid.DataSource = _runsqlcommon.GetDataTableSql(string.Format("SELECT * FROM {0} WHERE {1}", _table, _where), _table);
         }
 
         private void Download()
@@ -146,7 +144,7 @@ namespace ZnybInterface.MainFrm
                     _runsqlcommon.RunDataAdd(dr);
                 }
             }
-            Text = string.Format("{0}（{1} 条）", Text.Split('（')[0], Reload().Rows.Count);
+            Reload();
         }
     }
 

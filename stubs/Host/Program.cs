@@ -31,7 +31,8 @@ namespace ZnHost
             ToolStripDropDownButton tsddb = new ToolStripDropDownButton("医保");
             ToolStripButton tsbInZy = new ToolStripButton("门诊医保结算");
             tsbInZy.Click += (s, e) => MenuClass.InZy();
-            ToolStrip toolStrip = new ToolStrip(tsddb, tsbInZy);
+            ToolStrip toolStrip = new ToolStrip();
+            toolStrip.Items.AddRange(new ToolStripItem[] { tsddb, tsbInZy });
             Controls.Add(dockPanel);
             Controls.Add(toolStrip);
             LoadMenu._dockPanel = dockPanel;
