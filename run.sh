@@ -21,13 +21,15 @@ install() {
 
 database() {
     local bin; bin=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -n 1)
+    mkdir -p "$PGDATA" && chown -R postgres "$PGDATA"
     if [ ! -f "$PGDATA/PG_VERSION" ]; then
-        mkdir -p "$PGDATA" && chown postgres "$PGDATA"
         runuser -u postgres -- "$bin/initdb" -D "$PGDATA" -A trust -U postgres >/dev/null
     fi
-    if ! runuser -u postgres -- "$bin/pg_ctl" -D "$PGDATA" status >/dev/null 2>&1; then
+    # a server left from an earlier run leaves its pid files behind when the machine stops
+    if ! "$bin/pg_isready" -q -h 127.0.0.1 -p $PGPORT; then
+        rm -f "$PGDATA/postmaster.pid" "$PGDATA/.s.PGSQL.$PGPORT.lock"
         runuser -u postgres -- "$bin/pg_ctl" -D "$PGDATA" -l "$PGDATA/server.log" -w \
-            -o "-p $PGPORT -k /tmp -c listen_addresses=127.0.0.1" start >/dev/null
+            -o "-p $PGPORT -k $PGDATA -c listen_addresses=127.0.0.1" start >/dev/null
     fi
     export ZENBERIO_DB="Host=127.0.0.1;Port=$PGPORT;Username=postgres;Database=$1"
     if [ "$1" = zenberio_test ] || ! $PSQL -lqt | cut -d'|' -f1 | grep -qw "$1"; then
