@@ -140,9 +140,9 @@ namespace ZenbeRio.MyClass
                     string msgType = _xmlClass.QueryXmlNode(stringBuilder.ToString(), "/HOSDATA/RESPONSEDATA/RETURNNUM");//1成功，2失败
                     jylsh = _xmlClass.QueryXmlNode(stringBuilder.ToString(), "/HOSDATA/RESPONSEDATA/REFMSGID");//医保交易流水号
                     xmlOput = stringBuilder.ToString();
-                    result = true;
+                    result = msgType == "1";
                 }
-                else
+                if (!result)
                 {
                     string error = _xmlClass.QueryXmlNode(stringBuilder.ToString(), "/HOSDATA/RESPONSEDATA/ERRORMSG").Trim();
                     if (!string.IsNullOrEmpty(error))

@@ -66,7 +66,7 @@ namespace HisCenter
             hisinterface_attach(Handler);
         }
 
-        /// <summary>Answers one request; ret is 1 for a success answer, 2 for an error answer.</summary>
+        /// <summary>Answers one request; ret is 1 once the center has answered, and RETURNNUM tells success (1) from refusal (2).</summary>
         public static string Answer(string requestXml, out int ret)
         {
             lock (Gate)
@@ -92,7 +92,7 @@ namespace HisCenter
                 catch (Exception ex)
                 {
                     data.RejectChanges();
-                    ret = 2;
+                    ret = 1;
                     return Error(ex.Message);
                 }
             }
