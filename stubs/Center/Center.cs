@@ -66,8 +66,8 @@ namespace HisCenter
             hisinterface_attach(Handler);
         }
 
-        /// <summary>Answers one request; ret is 1 once the center has answered, and RETURNNUM tells success (1) from refusal (2).</summary>
-        public static string Answer(string requestXml, out int ret)
+        /// <summary>Answers one request; its RETURNNUM tells success (1) from refusal (2).</summary>
+        public static string Answer(string requestXml)
         {
             lock (Gate)
             {
@@ -86,13 +86,11 @@ namespace HisCenter
                     Run(M("MSGNO"), o);
                     Save();
                     data.AcceptChanges();
-                    ret = 1;
                     return "<HOSDATA><RESPONSEDATA><RETURNNUM>1</RETURNNUM><REFMSGID>" + serial + "</REFMSGID><OUTPUT>" + o + "</OUTPUT></RESPONSEDATA></HOSDATA>";
                 }
                 catch (Exception ex)
                 {
                     data.RejectChanges();
-                    ret = 1;
                     return Error(ex.Message);
                 }
             }
@@ -512,12 +510,12 @@ namespace HisCenter
 
         private static int Handle(IntPtr input, IntPtr output)
         {
-            int ret;
+            int ret = 1;
             string answer;
             try
             {
                 // ANSI is UTF-8 under Mono on Linux, as for the plug-in's own DllImport.
-                answer = Answer(Marshal.PtrToStringAnsi(input), out ret);
+                answer = Answer(Marshal.PtrToStringAnsi(input));
             }
             catch (Exception ex)
             {
