@@ -19,7 +19,7 @@ namespace ZenbeRio.MyClass
         private static readonly Ipublic.Iclass.XmlClass _xmlClass = new XmlClass();
         private static string _runPath = "/HOSDATA/RESPONSEDATA/OUTPUT/";
 
-        private static Dictionary<string, string> GeDictMain(DataRow drGrid, out string batno)
+        private static Dictionary<string, string> GetDictMain(DataRow drGrid, out string batno)
         {
             batno = Run1501();
 
@@ -63,7 +63,7 @@ namespace ZenbeRio.MyClass
         {
             string outputxml = string.Empty;
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
             if (Irun("1800", dictMain, out _, out string outputXml, out _))
             {
                 outputxml = _xmlClass.QueryXmlNode(outputXml, _runPath + "AAE036");
@@ -76,7 +76,7 @@ namespace ZenbeRio.MyClass
         public static bool Run2130(string lx)
         {
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
             Dictionary<string, string> dict2 = new Dictionary<string, string> { { "CKAA13", lx } };
             if (Irun("2130", dictMain, dict2, out _, out _, out _))
             {
@@ -90,7 +90,7 @@ namespace ZenbeRio.MyClass
         //医保修改密码
         public static void Run2110()
         {
-            if (Irun("2110", GeDictMain(null, out string batno), out _, out _, out _))
+            if (Irun("2110", GetDictMain(null, out string batno), out _, out _, out _))
             {
                 Run1503(batno);
                 ZnGeneral.JbMess("密码更改成功!");
@@ -99,7 +99,7 @@ namespace ZenbeRio.MyClass
         //社保卡启用 2132
         public static void Run2132()
         {
-            if (Irun("2132", GeDictMain(null, out string batno), out _, out _, out _))
+            if (Irun("2132", GetDictMain(null, out string batno), out _, out _, out _))
             {
                 Run1503(batno);
                 ZnGeneral.JbMess("社保卡启用成功!");
@@ -110,7 +110,7 @@ namespace ZenbeRio.MyClass
         //激活UKey 2131
         public static void Run2131()
         {
-            if (Irun("2131", GeDictMain(null, out string batno), out _, out _, out _))
+            if (Irun("2131", GetDictMain(null, out string batno), out _, out _, out _))
             {
                 Run1503(batno);
                 ZnGeneral.JbMess("激活UKey成功!");
@@ -122,7 +122,7 @@ namespace ZenbeRio.MyClass
         {
             DataRow drRun = null;
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
             Dictionary<string, string> dict2 = new Dictionary<string, string> { { "BKA130", BKA130 } };
             if (Irun("1401", dictMain, dict2, out _, out string outputxml, out _))
             {
@@ -140,7 +140,7 @@ namespace ZenbeRio.MyClass
             if (drYbUser != null)
             {
                 Dictionary<string, string> dictMain;
-                dictMain = GeDictMain(null, out string batno);
+                dictMain = GetDictMain(null, out string batno);
                 Dictionary<string, string> dict2 = new Dictionary<string, string> {
                     {"AAC001", drYbUser["AAC001"].ToString()},
                     {"AKA130", BKA130 }
@@ -182,10 +182,10 @@ namespace ZenbeRio.MyClass
         }
 
         //1630	医药机构查询
-        public static void Run1630(out DataTable dtRun, out Dictionary<string, string> dictFiels)
+        public static void Run1630(out DataTable dtRun, out Dictionary<string, string> dictFields)
         {
             dtRun = null;
-            dictFiels = new Dictionary<string, string>
+            dictFields = new Dictionary<string, string>
             {
                 { "AKF001", "科室编码" },
                 { "AKF003", "科室代码" },
@@ -200,7 +200,7 @@ namespace ZenbeRio.MyClass
                 { "AAE013", "备注" }
             };
 
-            Dictionary<string, string> dict = GeDictMain(null, out string batno);
+            Dictionary<string, string> dict = GetDictMain(null, out string batno);
 
             if (Irun("1630", dict, out _, out string outputxml, out _))
             {
@@ -211,9 +211,9 @@ namespace ZenbeRio.MyClass
         }
 
         //1631	医师信息查询
-        public static void Run1631(out DataTable dtRun, out Dictionary<string, string> dictFiels)
+        public static void Run1631(out DataTable dtRun, out Dictionary<string, string> dictFields)
         {
-            dictFiels = new Dictionary<string, string>
+            dictFields = new Dictionary<string, string>
             {
                 { "BKF050", "中心医师编码" },
                 { "BKF051", "定点医师编码" },
@@ -241,7 +241,7 @@ namespace ZenbeRio.MyClass
                 { "AAE013", "备注" }
             };
 
-            dtRun = DwonPageData("1631", null);
+            dtRun = DownPageData("1631", null);
         }
 
         /// <summary>
@@ -263,7 +263,7 @@ namespace ZenbeRio.MyClass
                         { "AAE030", "" },
                         { "AAE031", "" }
                     };
-                DataTable dtOut = DwonPageData("1632", dictINew);
+                DataTable dtOut = DownPageData("1632", dictINew);
 
                 if (dtOut != null && dtOut.Rows.Count > 0)
                 {
@@ -328,9 +328,9 @@ namespace ZenbeRio.MyClass
         }
 
         //1634	医药目录对照查询
-        public static void Run1634(out DataTable dtRun, out Dictionary<string, string> dictFiels)
+        public static void Run1634(out DataTable dtRun, out Dictionary<string, string> dictFields)
         {
-            dictFiels = new Dictionary<string, string>
+            dictFields = new Dictionary<string, string>
             {
                 { "AKA060", "医保编码" },
                 { "AKA061", "医保名称" },
@@ -347,7 +347,7 @@ namespace ZenbeRio.MyClass
 
             dtRun = new DataTable();
             dtRun.Columns.Add("类别", typeof(string));
-            foreach (KeyValuePair<string, string> item in dictFiels)
+            foreach (KeyValuePair<string, string> item in dictFields)
             {
                 dtRun.Columns.Add(item.Key, typeof(string));
             }
@@ -361,7 +361,7 @@ namespace ZenbeRio.MyClass
                         { "AAE030", "" },
                         { "AAE031", "" }
                     };
-                DataTable dtOut = DwonPageData("1634", dictINew);
+                DataTable dtOut = DownPageData("1634", dictINew);
 
                 if (dtOut != null && dtOut.Rows.Count > 0)
                 {
@@ -417,7 +417,7 @@ namespace ZenbeRio.MyClass
                     {
                         { "AKA123",item.Key }
                     };
-                DataTable dtOut = DwonPageData("1635", dictINew);
+                DataTable dtOut = DownPageData("1635", dictINew);
 
                 if (dtOut != null && dtOut.Rows.Count > 0)
                 {
@@ -447,16 +447,16 @@ namespace ZenbeRio.MyClass
                         {"CKA130" ,""},
                         {"CKAA08" ,""}
                     };
-            DataTable dtOut = DwonPageData("1637", dictINew);
+            DataTable dtOut = DownPageData("1637", dictINew);
 
             return dtOut;
         }
 
-        private static DataTable DwonPageData(string msgno, Dictionary<string, string> dictINew)
+        private static DataTable DownPageData(string msgno, Dictionary<string, string> dictINew)
         {
             DataTable dt = null;
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
 
             string responseMessage = string.Empty;
             string outputXml = string.Empty;
@@ -558,7 +558,7 @@ namespace ZenbeRio.MyClass
             }
 
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
 
             Dictionary<string, string> dict2 = new Dictionary<string,string>
             { { "AKC224", dictLX[lb] } };
@@ -626,7 +626,7 @@ namespace ZenbeRio.MyClass
         public static bool Run1301(DataRowView drv)
         {
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
             dictMain.Add("ORGMSGNO", ZnGeneral.GetValueString(drv["MSGNO"]).Trim());
             dictMain.Add("ORGMSGID", ZnGeneral.GetValueString(drv["AKC275"]).Trim());
 
@@ -654,7 +654,7 @@ namespace ZenbeRio.MyClass
             DataRow drOut = null;
                               
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
 
             dictMain.Add("AAC001", dictPara["AAC001"]);
             dictMain.Add("AKC190", dictPara["AKC190"]);
@@ -837,7 +837,7 @@ namespace ZenbeRio.MyClass
             DataRow drOut = null;
 
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
 
             dictMain.Add("AAC001", ZnGeneral.GetValueString(drZYH["prm_aac002"]));
             dictMain.Add("AKC190", djlsh);
@@ -899,7 +899,7 @@ namespace ZenbeRio.MyClass
             dt.Columns.Add("AKC708", typeof(decimal));
 
             Dictionary<string, string> dictMain;
-            dictMain = GeDictMain(null, out string batno);
+            dictMain = GetDictMain(null, out string batno);
 
             int PROCESS = (int)Math.Ceiling(dtGzYbmains.Rows.Count / (decimal)100);
             for (int i = 0; i < PROCESS; i++)

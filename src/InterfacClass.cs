@@ -105,28 +105,28 @@ namespace ZenbeRio.MyClass
         String input, //入参Xml  (Input)
    StringBuilder output//出参
     );
-        public static Boolean Irun(string msgno, Dictionary<string, string> dictMain, out string jylsh, out string xmlOput, out string msgid)
+        public static Boolean Irun(string msgno, Dictionary<string, string> dictMain, out string jylsh, out string xmlOutput, out string msgid)
         {
-            return Irun(msgno, dictMain, null, null, null, null, out jylsh, out xmlOput, out msgid);
+            return Irun(msgno, dictMain, null, null, null, null, out jylsh, out xmlOutput, out msgid);
         }
-        public static Boolean Irun(string msgno, Dictionary<string, string> dictMain, Dictionary<string, string> dictInput, out string jylsh, out string xmlOput, out string msgid)
+        public static Boolean Irun(string msgno, Dictionary<string, string> dictMain, Dictionary<string, string> dictInput, out string jylsh, out string xmlOutput, out string msgid)
         {
-            return Irun(msgno, dictMain, null, null, dictInput, null, out jylsh, out xmlOput, out msgid);
+            return Irun(msgno, dictMain, null, null, dictInput, null, out jylsh, out xmlOutput, out msgid);
         }
         public static Boolean Irun(string msgno, Dictionary<string, string> dictMain, Dictionary<string, string> kc21,
                                     DataTable kc22, Dictionary<string, string> dictInput, DataTable dtInRow,
-                                    out string jylsh, out string xmlOput, out string msgid)
+                                    out string jylsh, out string xmlOutput, out string msgid)
         {
             string xmlInput = GetInputXml(GetInputMain(msgno, dictMain, out msgid), kc21, kc22, dictInput, dtInRow);
 
-            return Runhisinterface(xmlInput, out jylsh, out xmlOput);
+            return Runhisinterface(xmlInput, out jylsh, out xmlOutput);
         }
-        private static Boolean Runhisinterface(string xmlInput, out string jylsh, out string xmlOput)
+        private static Boolean Runhisinterface(string xmlInput, out string jylsh, out string xmlOutput)
         {
             StringBuilder txtLog = new StringBuilder();//日志记录
             Boolean result = false;
             jylsh = string.Empty;
-            xmlOput = string.Empty;
+            xmlOutput = string.Empty;
             StringBuilder stringBuilder = new StringBuilder(8192000);
             try
             {
@@ -139,7 +139,7 @@ namespace ZenbeRio.MyClass
                 {
                     string msgType = _xmlClass.QueryXmlNode(stringBuilder.ToString(), "/HOSDATA/RESPONSEDATA/RETURNNUM");//1成功，2失败
                     jylsh = _xmlClass.QueryXmlNode(stringBuilder.ToString(), "/HOSDATA/RESPONSEDATA/REFMSGID");//医保交易流水号
-                    xmlOput = stringBuilder.ToString();
+                    xmlOutput = stringBuilder.ToString();
                     result = msgType == "1";
                 }
                 if (!result)

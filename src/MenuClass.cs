@@ -125,17 +125,17 @@ namespace ZenbeRio.MyClass
 
         private static void B科室下载_Click(object sender, EventArgs e)
         {
-            HisClass.Run1630(out DataTable dtRun, out Dictionary<string, string> dictFiels);
-            GridShow(dtRun, dictFiels, "科室下载");
+            HisClass.Run1630(out DataTable dtRun, out Dictionary<string, string> dictFields);
+            GridShow(dtRun, dictFields, "科室下载");
         }
 
         private static void B医师下载_Click(object sender, EventArgs e)
         {
-            HisClass.Run1631(out DataTable dtRun, out Dictionary<string, string> dictFiels);
-            GridShow(dtRun, dictFiels, "医师下载");
+            HisClass.Run1631(out DataTable dtRun, out Dictionary<string, string> dictFields);
+            GridShow(dtRun, dictFields, "医师下载");
         }
 
-        private static void GridShow(DataTable dtRun, Dictionary<string, string> dictFiels, string lx)
+        private static void GridShow(DataTable dtRun, Dictionary<string, string> dictFields, string lx)
         { 
             if (dtRun == null || dtRun.Rows.Count == 0)
             {
@@ -143,7 +143,7 @@ namespace ZenbeRio.MyClass
                 return;
             }
 
-            ZnybInterface.MainClass.LoadMenu.LoadDockForm(new ZnybInterface.MainFrm.FrmShowGrid(lx, dtRun, dictFiels), lx);
+            ZnybInterface.MainClass.LoadMenu.LoadDockForm(new ZnybInterface.MainFrm.FrmShowGrid(lx, dtRun, dictFields), lx);
         }
 
         private static void B下载医保目录信息_Click(object sender, EventArgs e)
@@ -157,8 +157,8 @@ namespace ZenbeRio.MyClass
         }
         private static void B三目对照下载_Click(object sender, EventArgs e)
         {
-            HisClass.Run1634(out DataTable dtRun, out Dictionary<string, string> dictFiels);
-            GridShow(dtRun, dictFiels, "三目对照下载");
+            HisClass.Run1634(out DataTable dtRun, out Dictionary<string, string> dictFields);
+            GridShow(dtRun, dictFields, "三目对照下载");
         }
         private static void B医保药品对码_Click(object sender, EventArgs e)
         {

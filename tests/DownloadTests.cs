@@ -11,10 +11,10 @@ namespace ZenbeRio.Tests
         [Fact]
         public void Run1630ListsTheDepartmentsWithEveryCaptionField()
         {
-            HisClass.Run1630(out DataTable dt, out Dictionary<string, string> dictFiels);
+            HisClass.Run1630(out DataTable dt, out Dictionary<string, string> dictFields);
 
             Assert.Equal(3, dt.Rows.Count);
-            Assert.All(dictFiels.Keys, key => Assert.True(dt.Columns.Contains(key), key));
+            Assert.All(dictFields.Keys, key => Assert.True(dt.Columns.Contains(key), key));
         }
 
         [Fact]
