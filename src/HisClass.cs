@@ -61,15 +61,15 @@ namespace ZenbeRio.MyClass
         //1800接口:读卡
         public static string Run1800()
         {
-            string outputxml = string.Empty;
+            string aae036 = string.Empty;
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
             if (Irun("1800", dictMain, out _, out string outputXml, out _))
             {
-                outputxml = _xmlClass.QueryXmlNode(outputXml, _runPath + "AAE036");
+                aae036 = _xmlClass.QueryXmlNode(outputXml, _runPath + "AAE036");
                 Run1503(batno);
             }
-            return outputxml;
+            return aae036;
         }
 
         //2130	设置门诊定点
@@ -77,8 +77,8 @@ namespace ZenbeRio.MyClass
         {
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
-            Dictionary<string, string> dict2 = new Dictionary<string, string> { { "CKAA13", lx } };
-            if (Irun("2130", dictMain, dict2, out _, out _, out _))
+            Dictionary<string, string> dictInput = new Dictionary<string, string> { { "CKAA13", lx } };
+            if (Irun("2130", dictMain, dictInput, out _, out _, out _))
             {
                 Run1503(batno);
                 ZnGeneral.JbMess("设置门诊定点成功!");
@@ -123,8 +123,8 @@ namespace ZenbeRio.MyClass
             DataRow drRun = null;
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
-            Dictionary<string, string> dict2 = new Dictionary<string, string> { { "BKA130", BKA130 } };
-            if (Irun("1401", dictMain, dict2, out _, out string outputxml, out _))
+            Dictionary<string, string> dictInput = new Dictionary<string, string> { { "BKA130", BKA130 } };
+            if (Irun("1401", dictMain, dictInput, out _, out string outputxml, out _))
             {
                 drRun = _xmlClass.GetXmlToDr(outputxml, _runPath);
                 Run1503(batno);
@@ -141,12 +141,12 @@ namespace ZenbeRio.MyClass
             {
                 Dictionary<string, string> dictMain;
                 dictMain = GetDictMain(null, out string batno);
-                Dictionary<string, string> dict2 = new Dictionary<string, string> {
+                Dictionary<string, string> dictInput = new Dictionary<string, string> {
                     {"AAC001", drYbUser["AAC001"].ToString()},
                     {"AKA130", BKA130 }
                 };
 
-                if (Irun("1910", dictMain, dict2, out _, out string outputxml, out _))
+                if (Irun("1910", dictMain, dictInput, out _, out string outputxml, out _))
                 {
                     DataTable dtOut = _xmlClass.GetXmlToDt(outputxml, _runPath + "OUTROW");
                     Run1503(batno);
@@ -157,7 +157,7 @@ namespace ZenbeRio.MyClass
                     }
                     else
                     {
-                        Dictionary<string, string> hsmxGrid = new Dictionary<string, string>
+                        Dictionary<string, string> dictFields = new Dictionary<string, string>
                     {
                        { "BAE073", "审批编号" },
                        { "AKA130", "医疗类别" },
@@ -168,7 +168,7 @@ namespace ZenbeRio.MyClass
                        { "AKB020", "定点机构" }
                     };
 
-                        FrmShowGrid fMes = new FrmShowGrid("慢(特)病审批信息", dtOut, hsmxGrid);
+                        FrmShowGrid fMes = new FrmShowGrid("慢(特)病审批信息", dtOut, dictFields);
 
                         if (fMes.ShowDialog() == DialogResult.OK)
                         {
@@ -458,9 +458,9 @@ namespace ZenbeRio.MyClass
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
 
-            string responseMessage = string.Empty;
+            string jylsh = string.Empty;
             string outputXml = string.Empty;
-            string oprerMessage = string.Empty;
+            string msgid = string.Empty;
             Dictionary<string, string> dictI = new Dictionary<string, string>
                     {
                         { "CURRENTPAGE","1"}
@@ -473,7 +473,7 @@ namespace ZenbeRio.MyClass
                 }
             }
             if (Irun(msgno, dictMain, dictI,
-                out responseMessage, out outputXml, out oprerMessage))
+                out jylsh, out outputXml, out msgid))
             {
                 dt = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
 
@@ -486,11 +486,11 @@ namespace ZenbeRio.MyClass
                 for (int currentpage = 2; currentpage <= totalpage; currentpage++)
                 {
                     dictI["CURRENTPAGE"] = currentpage.ToString();
-                    responseMessage = string.Empty;
+                    jylsh = string.Empty;
                     outputXml = string.Empty;
-                    oprerMessage = string.Empty;
+                    msgid = string.Empty;
                     if (Irun(msgno, dictMain, dictI,
-                    out responseMessage, out outputXml, out oprerMessage))
+                    out jylsh, out outputXml, out msgid))
                     {
                         DataTable dt2 = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
 
@@ -560,7 +560,7 @@ namespace ZenbeRio.MyClass
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
 
-            Dictionary<string, string> dict2 = new Dictionary<string,string>
+            Dictionary<string, string> dictInput = new Dictionary<string,string>
             { { "AKC224", dictLX[lb] } };
 
             //医药机构结算清单 明细
@@ -613,8 +613,8 @@ namespace ZenbeRio.MyClass
             drNew["AKC225"] = hisjg;
             dtOut.Rows.Add(drNew);
 
-            bool result = Irun("1633", dictMain, null, null, dict2, dtOut,
-                out string responseMessage, out string outputXml, out string oprerMessage);
+            bool result = Irun("1633", dictMain, null, null, dictInput, dtOut,
+                out string jylsh, out string outputXml, out string msgid);
             if (result)
             {
                 Run1503(batno);
@@ -630,10 +630,10 @@ namespace ZenbeRio.MyClass
             dictMain.Add("ORGMSGNO", ZnGeneral.GetValueString(drv["MSGNO"]).Trim());
             dictMain.Add("ORGMSGID", ZnGeneral.GetValueString(drv["AKC275"]).Trim());
 
-            Dictionary<string, string> dict2 = new Dictionary<string, string> {
+            Dictionary<string, string> dictInput = new Dictionary<string, string> {
                 { "AKC275", ZnGeneral.GetValueString(drv["AKC275"]).Trim() }
             };
-            if (Irun("1301", dictMain, dict2, out _, out _, out _))
+            if (Irun("1301", dictMain, dictInput, out _, out _, out _))
             {  
                 Run1503(batno);
                 ZnGeneral.JbMess("冲正交易成功!");
@@ -647,7 +647,7 @@ namespace ZenbeRio.MyClass
         public static DataRow Run1107_1108(string jyh, DataRow drCfmx, DataTable dtCfq, Dictionary<string, string> dictPara,
             string[] zdxx, out decimal bxje, out string bz, out string msgid)
         {
-            string responseMessage = "";
+            string jylsh = "";
             string outputXml = "";
             bxje = 0;
             bz = string.Empty;
@@ -661,23 +661,23 @@ namespace ZenbeRio.MyClass
             dictMain.Add("AKC020", dictPara["AKC020"]);
             dictMain.Add("AKA130", dictPara["AKA130"]);
 
-            Dictionary<string, string> dict2 = new Dictionary<string, string>();
-            dict2.Add("AKC190", dictPara["AKC190"]);
-            dict2.Add("AAE072", drCfmx["CF_CFH"].ToString());
-            dict2.Add("AAC001", dictPara["AAC001"]);
-            dict2.Add("AKC264", ZnGeneral.GetDecimalRound2(dtCfq.Compute("sum(xy_se)", "")).ToString());
+            Dictionary<string, string> dictInput = new Dictionary<string, string>();
+            dictInput.Add("AKC190", dictPara["AKC190"]);
+            dictInput.Add("AAE072", drCfmx["CF_CFH"].ToString());
+            dictInput.Add("AAC001", dictPara["AAC001"]);
+            dictInput.Add("AKC264", ZnGeneral.GetDecimalRound2(dtCfq.Compute("sum(xy_se)", "")).ToString());
 
-            Dictionary<string, string> dict3 = GetKc21("m", drCfmx, dictPara, zdxx);
+            Dictionary<string, string> dictKc21 = GetKc21("m", drCfmx, dictPara, zdxx);
 
-            DataTable dt4 = GetKc22("m", dictPara["AKC190"], drCfmx, dtCfq);
+            DataTable dtKc22 = GetKc22("m", dictPara["AKC190"], drCfmx, dtCfq);
 
-            if (Irun(jyh, dictMain, dict3, dt4, dict2, null,
-                out responseMessage, out outputXml, out msgid))
+            if (Irun(jyh, dictMain, dictKc21, dtKc22, dictInput, null,
+                out jylsh, out outputXml, out msgid))
             {
                 //医保登记信息获取（xml转换成datarow）  
                 drOut = _xmlClass.GetXmlToDr(outputXml, _runPath);
 
-                if (!string.IsNullOrEmpty(responseMessage) 
+                if (!string.IsNullOrEmpty(jylsh) 
                     && jyh == "1108")
                 {
                     //医保提交时获取费用情况回写
@@ -809,7 +809,7 @@ namespace ZenbeRio.MyClass
                     {"MSGID",msgid},
                     {"AKC020",dictPara["AKC020"]},
                     {"AAC002",dictPara["AAC002"]},
-                    {"REFMSGID",responseMessage },
+                    {"REFMSGID",jylsh },
                     {"AAE040", drOut["AAE040"] }
                 };
 
@@ -844,19 +844,19 @@ namespace ZenbeRio.MyClass
             dictMain.Add("AKC020", ZnGeneral.GetValueString(drZYH["prm_ykd519"]));
             dictMain.Add("AKA130", ZnGeneral.GetValueString(drZYH["prm_aka130"]));
 
-            Dictionary<string, string> dict2 = new Dictionary<string, string>();
-            dict2.Add("AKC190", djlsh);
-            dict2.Add("AAE072", ZnGeneral.GetValueString(drZYH["prm_aab001"]));
-            dict2.Add("AKC281", ZnGeneral.GetValueString(drZYH["prm_akc190"]));
+            Dictionary<string, string> dictInput = new Dictionary<string, string>();
+            dictInput.Add("AKC190", djlsh);
+            dictInput.Add("AAE072", ZnGeneral.GetValueString(drZYH["prm_aab001"]));
+            dictInput.Add("AKC281", ZnGeneral.GetValueString(drZYH["prm_akc190"]));
 
-            if (Irun("1202", dictMain, null, null, dict2, null,
-                out string responseMessage, out string outputXml, out string oprerMessage))
+            if (Irun("1202", dictMain, null, null, dictInput, null,
+                out string jylsh, out string outputXml, out string msgid))
             {
                 drOut = _xmlClass.GetXmlToDr(outputXml, _runPath);
                 //更新HIS数据                   
-                drZYH["prm_akc190"] = oprerMessage;
+                drZYH["prm_akc190"] = msgid;
                 //预留字段103回写医保交易号
-                drZYH["prm_yka103"] = responseMessage;
+                drZYH["prm_yka103"] = jylsh;
                 drZYH["prm_aae011"] = ZnPublicClass.StrCzy;
                 drZYH["prm_aae036"] = ZnGeneral.GetDateTimeToString(DateTime.Now, 19);
                 drZYH["prm_yae366"] = drOut["AAE040"];//结算日期    
@@ -901,8 +901,8 @@ namespace ZenbeRio.MyClass
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
 
-            int PROCESS = (int)Math.Ceiling(dtGzYbmains.Rows.Count / (decimal)100);
-            for (int i = 0; i < PROCESS; i++)
+            int batches = (int)Math.Ceiling(dtGzYbmains.Rows.Count / (decimal)100);
+            for (int i = 0; i < batches; i++)
             {
                 dt.Rows.Clear();
                 for (int j = 0; j < 100; j++)
@@ -925,7 +925,7 @@ namespace ZenbeRio.MyClass
                     }
                 }
                 if (Irun("1121", dictMain, null, null, null, dt,
-                    out string responseMessage, out string outputXml, out string oprerMessage))
+                    out string jylsh, out string outputXml, out string msgid))
                 {
                     DataTable dt2 = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
                     foreach (DataRow dr2 in dt2.Rows)

@@ -13,20 +13,20 @@ namespace ZenbeRio.MyClass
         private static readonly ZnDatabaseConnection.RunSqlCommon _runsqlcommon = new ZnDatabaseConnection.RunSqlCommon();
         private static readonly Ipublic.Iclass.XmlClass _xmlClass = new Ipublic.Iclass.XmlClass();
 
-        private static string aab020;
-        public static string _aab020
+        private static string akb020;
+        public static string _akb020
         {
             get
             {
-                if (string.IsNullOrEmpty(aab020))
+                if (string.IsNullOrEmpty(akb020))
                 {
-                    aab020 = ZnDatabaseConnection.ZnPub.DataPublic._znrw.IniReadN("ZnIgdjm.ini", "AKB020", "");
+                    akb020 = ZnDatabaseConnection.ZnPub.DataPublic._znrw.IniReadN("ZnIgdjm.ini", "AKB020", "");
                 }
-                return aab020;
+                return akb020;
             }
             set
             {
-                aab020 = value;
+                akb020 = value;
             }
         }
 
@@ -314,8 +314,8 @@ namespace ZenbeRio.MyClass
                     //医院最小包装单位
                     drRow["AKA067"] = drYPXXB["YP_DWX"];
                     drRow["CKAA08"] = drYPXXB["YP_DWZ"];
-                    decimal decAKA073 = ZnCommon.ZnClass.ZnGeneral.GetDecimalRound2(ZnCommon.ZnClass.ZnGeneral.GetValueDecimal(drYPXXB["YP_XSZX"]));
-                    drRow["CKAA09"] = decAKA073 == 0 ? 1 : decAKA073;
+                    decimal decCKAA09 = ZnCommon.ZnClass.ZnGeneral.GetDecimalRound2(ZnCommon.ZnClass.ZnGeneral.GetValueDecimal(drYPXXB["YP_XSZX"]));
+                    drRow["CKAA09"] = decCKAA09 == 0 ? 1 : decCKAA09;
 
                     dt.Rows.Add(drRow);
                 }
@@ -349,13 +349,13 @@ namespace ZenbeRio.MyClass
 
             dict.Add("AAE140", "0");//险种类型
             dict.Add("AAC001", "0");//个人编号
-            dict.Add("AKB020", _aab020);//医疗机构代码
+            dict.Add("AKB020", _akb020);//医疗机构代码
             dict.Add("AKC190", "");//住院流水号
             dict.Add("AKC020", "");//医师代码
             dict.Add("AKA130", "");//医疗类别
 
             dict.Add("MSGNO", msgno);
-            msgid = _Xzqh + System.DateTime.Now.ToString("yyyyMMddHHmmss") + _aab020 + new Random().Next(1000, 9999).ToString();
+            msgid = _Xzqh + System.DateTime.Now.ToString("yyyyMMddHHmmss") + _akb020 + new Random().Next(1000, 9999).ToString();
             dict.Add("MSGID", msgid);
             dict.Add("GRANTID", _grantid);
             dict.Add("ORGMSGNO", "");
