@@ -40,8 +40,7 @@ namespace ZenbeRio.MyClass
         public static string Run1501()
         {
             string batno = string.Empty;
-            string bz;
-            if (Irun("1501", null, out _, out var outputXml, out bz))
+            if (Irun("1501", null, out _, out var outputXml, out _))
             {
                 batno = _xmlClass.QueryXmlNode(outputXml, _runPath + "BATNO").Trim();
             }
@@ -58,7 +57,7 @@ namespace ZenbeRio.MyClass
             Irun("1503", dict, out _, out _, out _);
         }
 
-        //1800接口:读卡
+        //1800接口:获取中心端时间
         public static string Run1800()
         {
             string aae036 = string.Empty;
@@ -458,9 +457,6 @@ namespace ZenbeRio.MyClass
             Dictionary<string, string> dictMain;
             dictMain = GetDictMain(null, out string batno);
 
-            string jylsh = string.Empty;
-            string outputXml = string.Empty;
-            string msgid = string.Empty;
             Dictionary<string, string> dictI = new Dictionary<string, string>
                     {
                         { "CURRENTPAGE","1"}
@@ -473,12 +469,11 @@ namespace ZenbeRio.MyClass
                 }
             }
             if (Irun(msgno, dictMain, dictI,
-                out jylsh, out outputXml, out msgid))
+                out _, out string outputXml, out _))
             {
                 dt = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
 
-                string path1 = _runPath + "PAGE";
-                DataRow drPAGE = _xmlClass.GetXmlToDr(outputXml, path1);
+                DataRow drPAGE = _xmlClass.GetXmlToDr(outputXml, _runPath + "PAGE");
 
                 int totalpage = ZnGeneral.GetValueInt(drPAGE["TOTALPAGE"]);
 
@@ -486,11 +481,8 @@ namespace ZenbeRio.MyClass
                 for (int currentpage = 2; currentpage <= totalpage; currentpage++)
                 {
                     dictI["CURRENTPAGE"] = currentpage.ToString();
-                    jylsh = string.Empty;
-                    outputXml = string.Empty;
-                    msgid = string.Empty;
                     if (Irun(msgno, dictMain, dictI,
-                    out jylsh, out outputXml, out msgid))
+                    out _, out outputXml, out _))
                     {
                         DataTable dt2 = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
 
@@ -537,9 +529,6 @@ namespace ZenbeRio.MyClass
             {
                 return true;
             }
-            Dictionary<string, string> dictDEL = new Dictionary<string, string>
-            { { "0", "新增" }, { "1", "修改" }, { "2", "删除" } };
-
             Dictionary<string, string> dictLX = new Dictionary<string, string>
             { { "药品", "1" }, { "诊疗", "2" }, { "服务", "3" } };
 
@@ -614,7 +603,7 @@ namespace ZenbeRio.MyClass
             dtOut.Rows.Add(drNew);
 
             bool result = Irun("1633", dictMain, null, null, dictInput, dtOut,
-                out string jylsh, out string outputXml, out string msgid);
+                out _, out _, out _);
             if (result)
             {
                 Run1503(batno);
@@ -647,8 +636,6 @@ namespace ZenbeRio.MyClass
         public static DataRow Run1107_1108(string jyh, DataRow drCfmx, DataTable dtCfq, Dictionary<string, string> dictPara,
             string[] zdxx, out decimal bxje, out string bz, out string msgid)
         {
-            string jylsh = "";
-            string outputXml = "";
             bxje = 0;
             bz = string.Empty;
             DataRow drOut = null;
@@ -672,7 +659,7 @@ namespace ZenbeRio.MyClass
             DataTable dtKc22 = GetKc22("m", dictPara["AKC190"], drCfmx, dtCfq);
 
             if (Irun(jyh, dictMain, dictKc21, dtKc22, dictInput, null,
-                out jylsh, out outputXml, out msgid))
+                out string jylsh, out string outputXml, out msgid))
             {
                 //医保登记信息获取（xml转换成datarow）  
                 drOut = _xmlClass.GetXmlToDr(outputXml, _runPath);
@@ -925,7 +912,7 @@ namespace ZenbeRio.MyClass
                     }
                 }
                 if (Irun("1121", dictMain, null, null, null, dt,
-                    out string jylsh, out string outputXml, out string msgid))
+                    out _, out string outputXml, out _))
                 {
                     DataTable dt2 = _xmlClass.GetXmlToDt(outputXml, _runPath + "OUTROW");
                     foreach (DataRow dr2 in dt2.Rows)

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 using System.Data;
-using System.Reflection.Emit;
 using System.Runtime.InteropServices;
 
 namespace ZenbeRio.MyClass
